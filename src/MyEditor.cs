@@ -1,9 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
-using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebPartPages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
