@@ -99,7 +99,7 @@ namespace RandomQuoteWebpart {
             this.CssClass = "AERQ";
             bool editMode = false;
             try {
-                var spwpm = System.Web.UI.WebControls.WebParts.WebPartManager.GetCurrentWebPartManager(this.Page);
+                var spwpm = ((Func<object>)(() => System.Web.UI.WebControls.WebParts.WebPartManager.GetCurrentWebPartManager(this.Page)))();
                 if (spwpm != null) editMode = true;
             }
             catch (Exception ex) {
