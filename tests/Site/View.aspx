@@ -1,0 +1,3 @@
+<%@ Page Language="C#" Inherits="WebPartHost.WebPartPage, WebPartHost" %>
+<%@ Register TagPrefix="rq" Namespace="RandomQuoteWebpart" Assembly="RandomQuoteWebpart" %>
+<rq:RandomQuote runat="server" ID="RandomQuote" ListName="Quotes" ViewName="Twain" />
