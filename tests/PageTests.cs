@@ -126,7 +126,7 @@ namespace RandomQuoteWebpart.Tests {
 
         [Fact]
         public void ExpiredTrialShowsOnlyTheMessageAndLink() {
-            string html = Host.TestSite("Expired.aspx");
+            string html = Host.Render("example", "Expired.aspx", "");
             Assert.Contains("class=\"AERQ\">30 day Evaluation period has expired!<br><b><a href=", html);
             Assert.DoesNotContain("AEQDquote", html);
         }

@@ -4,4 +4,4 @@
 <script runat="server">
 void Page_Load(object sender, EventArgs e) { RandomQuote.InstallDate = DateTime.Now.AddDays(-40); }
 </script>
-<rq:RandomQuote runat="server" ID="RandomQuote" ListName="Quotes" />
+<rq:RandomQuote runat="server" ID="RandomQuote" ListName="Quotes" Title="Random Quote of the Day" />
