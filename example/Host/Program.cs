@@ -23,8 +23,9 @@ namespace WebPartHost {
     }
 
     /// <summary>
-    /// Base of a web part page. Mono's WebPart can't write its own outer tag, so the page writes it, has
-    /// the part write its contents (Mono's WebPart.Direction throws), then renders the part's editor parts as the tool pane does.
+    /// Base of a web part page. Mono's WebPart can't write its own outer tag (its Direction throws), so
+    /// the page writes it, has the part write its contents, then renders the part's editor parts as the
+    /// tool pane does.
     /// </summary>
     public class WebPartPage : Page {
         protected override void Render(HtmlTextWriter writer) {
